@@ -99,7 +99,7 @@ public static class Host
             foreach(CubemapFace face in Enum.GetValues<CubemapFace>())
             {
                 float max = 0;
-                for(int y = 0; elevation != null && y < elevation.height; ++y)
+                for(int y = 0; y < elevation.height; ++y)
                     for(int x = 0; x < elevation.width; ++x)
                         max = Math.Max(max, elevation.GetPixel(face, x, y).r);
                 sb.AppendLine($"elevation {face}: {max:F3}");
