@@ -105,11 +105,11 @@ namespace UnityEngine
         public int height { get; }
         internal Color[] pixels;
 
-        protected Texture(int width, int height)
+        protected Texture(int width, int height, int layers = 1)
         {
             this.width = width;
             this.height = height;
-            pixels = new Color[width * height];
+            pixels = new Color[width * height * layers];
         }
     }
 
@@ -161,16 +161,15 @@ namespace UnityEngine
 
     public class Cubemap : Texture
     {
-        private readonly Color[][] faces = new Color[6][];
-
-        public Cubemap(int size, TextureFormat format, bool mipChain) : base(size, size)
+        /// <summary>
+        /// The six faces lie one after another in pixels, in CubemapFace order.
+        /// </summary>
+        public Cubemap(int size, TextureFormat format, bool mipChain) : base(size, size, 6)
         {
-            for(int f = 0; f < faces.Length; ++f)
-                faces[f] = new Color[size * size];
         }
 
-        public void SetPixels(Color[] colors, CubemapFace face) { colors.CopyTo(faces[(int)face], 0); }
-        public Color GetPixel(CubemapFace face, int x, int y) { return faces[(int)face][x + y * width]; }
+        public void SetPixels(Color[] colors, CubemapFace face) { colors.CopyTo(pixels, (int)face * width * height); }
+        public Color GetPixel(CubemapFace face, int x, int y) { return pixels[(int)face * width * height + x + y * width]; }
 
         public void Apply()
         {
