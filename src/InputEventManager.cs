@@ -171,12 +171,11 @@ public class InputEventManager : MonoBehaviour {
 	/// </summary>
 	public void ClearAmounts()
 	{
-		// Does not call UpdateAmounts, so button labels keep showing old numbers until the next
-		// Inc, Dec or Set.
 		for (int i = 0; i < amounts.Length; i++)
 		{
 			amounts [i] = 0;
 		}
+		UpdateAmounts ();
 	}
 
 	/// <summary>

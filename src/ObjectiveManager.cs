@@ -350,7 +350,6 @@ public class ObjectiveManager : MonoBehaviour
 
         RenderTexture saveActiveTexture = RenderTexture.active;
         RenderTexture.active = temp;
-        // A new Texture2D is allocated on every call and is not destroyed here.
         Texture2D tx = new Texture2D(acc_dim, acc_dim, TextureFormat.RGBAFloat, false);
         tx.ReadPixels(new Rect(0.0f, 0.0f, acc_dim, acc_dim), 0, 0);
         tx.Apply();
@@ -359,6 +358,7 @@ public class ObjectiveManager : MonoBehaviour
         RenderTexture.ReleaseTemporary(temp);
 
         Color[] pixels = tx.GetPixels();
+        Destroy(tx);
         Vector4 sum = Vector4.zero;
         foreach(var pixel in pixels)
         {
@@ -387,6 +387,7 @@ public class ObjectiveManager : MonoBehaviour
         RenderTexture.ReleaseTemporary(temp);
 
         Color[] pixels = tx.GetPixels();
+        Destroy(tx);
         // 512 is the starting point, so a channel whose true minimum is above 512 reports 512.
         Vector4 min = new Vector4(512, 512, 512, 512);
         foreach(var pixel in pixels)
@@ -416,6 +417,7 @@ public class ObjectiveManager : MonoBehaviour
         RenderTexture.ReleaseTemporary(temp);
 
         Color[] pixels = tx.GetPixels();
+        Destroy(tx);
         // Same for the maximum: channels whose values are all below -512 report -512.
         Vector4 max = new Vector4(-512, -512, -512, -512);
         foreach(var pixel in pixels)
@@ -455,6 +457,7 @@ public class ObjectiveManager : MonoBehaviour
                                     1, 1), 0, 0);
             RenderTexture.active = saveActiveTexture;
             waterCursor = tex.GetPixel(0, 0);
+            Destroy(tex);
         }
     }
 
@@ -465,8 +468,7 @@ public class ObjectiveManager : MonoBehaviour
         for(int i = 0; i < count; ++i)
         {
             Objectives[i] = new Objective();
-            // Range(int, int) excludes the max, so COUNT itself is never chosen. HARVEST can be
-            // picked but TestObjective has no case for it, so it is tested against 0.
+            // Range(int, int) excludes the max, so COUNT itself is never chosen.
             Objectives[i].item = (Objective.Item)UnityEngine.Random.Range(0, (int)Objective.Item.COUNT);
             Objectives[i].op = (Objective.Op)UnityEngine.Random.Range(0, (int)Objective.Op.COUNT);
             Objectives[i].value = UnityEngine.Random.Range(10.0f, 100.0f);
@@ -508,6 +510,9 @@ public class ObjectiveManager : MonoBehaviour
             break;
             case Objective.Item.PLANT:
             test = waterTotal.w;
+            break;
+            case Objective.Item.HARVEST:
+            test = InputEventManager.Instance.Amount(InputEventManager.Selection.HARVEST);
             break;
         }
 

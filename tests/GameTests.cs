@@ -184,6 +184,8 @@ public class GameTests
         Assert.Equal("289", Value(screen, "Canvas/BuildMenu/Harvest/Amount"));
         Assert.Equal("2711", Value(screen, "Canvas/BuildMenu/Plant/Amount"));
         Assert.Equal("0.00", Value(screen, "Canvas/HUD/Resources/Plant/Total"));
+        ObjectiveManager.Instance.Objectives = new[] { new Objective { item = Objective.Item.HARVEST, op = Objective.Op.GREATER, value = 100 } };
+        Assert.Contains("CompletionDialog", Host.Run("frames 1"));
     }
 
     [Fact]

@@ -21,6 +21,14 @@ namespace UnityEngine
             return ReferenceEquals(a, b) || (a is null || a.destroyed) && (b is null || b.destroyed);
         }
 
+        /// <summary>
+        /// Marks the object destroyed, so that it equals null from then on.
+        /// </summary>
+        public static void Destroy(Object obj)
+        {
+            obj.destroyed = true;
+        }
+
         public static bool operator !=(Object a, Object b) { return !(a == b); }
         public override bool Equals(object other) { return other is Object o && this == o; }
         public override int GetHashCode() { return base.GetHashCode(); }
