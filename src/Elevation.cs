@@ -102,10 +102,10 @@ public class Elevation : MonoBehaviour
     {
         for (int y = 0; y < dim; y++)
         {
-            var v = ((float)y) / ((float)dim - 1);
+            var v = (float)y / (dim - 1);
             for (int x = 0; x < dim; x++)
             {
-                var u = ((float)x) / ((float)dim - 1);
+                var u = (float)x / (dim - 1);
                 var p = Vector3.Normalize(p0 + e0 * u + e1 * v);
                 var dist = Vector3.Distance(p, n);
                 if (dist < radius)

@@ -24,7 +24,7 @@ public class GenerateMesh : MonoBehaviour
                 // create terrain chunks as child objects
                 GameObject go = new GameObject(id + " " + count_x + "," + count_y);
                 MeshFilter meshFilter = go.AddComponent<MeshFilter>();
-                MeshRenderer renderer = go.AddComponent<MeshRenderer>();
+                go.AddComponent<MeshRenderer>();
 
                 // unity notation for (MxN)
                 Mesh mesh = CreateMesh(dim, chunkSize, chunkSize, count_x * chunkSize, count_y * chunkSize);
@@ -107,7 +107,7 @@ public class GenerateMesh : MonoBehaviour
         mesh.SetTriangles(triangles, 0);
         // Heights are displaced later, so the bounds are padded to dim in y; otherwise chunks
         // would be culled while still visible.
-        mesh.bounds = new Bounds(new Vector3(offset_x + width/2, dim/2, offset_y + height/2), (Vector3)new Vector4(width, dim, height));
+        mesh.bounds = new Bounds(new Vector3(offset_x + width/2, dim/2, offset_y + height/2), new Vector3(width, dim, height));
 
         return mesh;
     }

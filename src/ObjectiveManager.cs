@@ -115,7 +115,7 @@ public class ObjectiveManager : MonoBehaviour
         terrain.TerrainSettings = new TerrainManager.TerrainGen();
         terrain.TerrainSettings.Amp = UnityEngine.Random.Range(64f, 128f);
         terrain.TerrainSettings.Freq = UnityEngine.Random.Range(4f, 8f);
-        terrain.TerrainSettings.Pers = UnityEngine.Random.Range(0.1f, 0.9f);;
+        terrain.TerrainSettings.Pers = UnityEngine.Random.Range(0.1f, 0.9f);
         terrain.TerrainSettings.Lac = UnityEngine.Random.Range(0.5f, 2);
         terrain.TerrainSettings.Oct = UnityEngine.Random.Range(4, 12);
         terrain.GenerateTerrain();
@@ -392,7 +392,7 @@ public class ObjectiveManager : MonoBehaviour
         Vector4 min = new Vector4(512, 512, 512, 512);
         foreach(var pixel in pixels)
         {
-            min = Vector4.Min(min, (Vector4)pixel);
+            min = Vector4.Min(min, pixel);
         }
 
         return min;
@@ -422,7 +422,7 @@ public class ObjectiveManager : MonoBehaviour
         Vector4 max = new Vector4(-512, -512, -512, -512);
         foreach(var pixel in pixels)
         {
-            max = Vector4.Max(max, (Vector4)pixel);
+            max = Vector4.Max(max, pixel);
         }
 
         return max;

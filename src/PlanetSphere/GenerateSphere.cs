@@ -48,11 +48,11 @@ namespace PlanetSphere
             int side = Tesselation;
             for (int y = 0; y < side; y++)
             {
-                float v = (float)y / (float)(side - 1);
+                float v = (float)y / (side - 1);
                 for (int x = 0; x < side; x++)
                 {
                     int i = offset + x + y * side;
-                    float u = (float)x / (float)(side - 1);
+                    float u = (float)x / (side - 1);
                     p[i] = p0 + u0 * u + v0 * v;
                     n[i] = p[i].normalized;
                     p[i] = n[i] * Radius;
@@ -83,8 +83,8 @@ namespace PlanetSphere
                 var vertexOffset = f * sqSide;
                 for (var y = 0; y < side1; y++)
                 {
-                    var indexRowOffset = (indexOffset) + (y * side1) * INDICES_PER_QUAD;
-                    var vertexRowOffset = (vertexOffset) + (y * side);
+                    var indexRowOffset = indexOffset + y * side1 * INDICES_PER_QUAD;
+                    var vertexRowOffset = vertexOffset + y * side;
                     for (var x = 0; x < side1; x++)
                     {
                         var idx = indexRowOffset + (x * INDICES_PER_QUAD);

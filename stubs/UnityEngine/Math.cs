@@ -53,7 +53,7 @@ namespace UnityEngine
         public static readonly Vector4 zero = new Vector4(0, 0, 0, 0);
         public static readonly Vector4 one = new Vector4(1, 1, 1, 1);
 
-        public Vector4(float x, float y, float z, float w = 0)
+        public Vector4(float x, float y, float z, float w)
         {
             this.x = x;
             this.y = y;
@@ -65,7 +65,6 @@ namespace UnityEngine
         public static Vector4 Min(Vector4 a, Vector4 b) { return new Vector4(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z), MathF.Min(a.w, b.w)); }
         public static Vector4 Max(Vector4 a, Vector4 b) { return new Vector4(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z), MathF.Max(a.w, b.w)); }
         public static Vector4 operator +(Vector4 a, Vector4 b) { return new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w); }
-        public static implicit operator Vector3(Vector4 v) { return new Vector3(v.x, v.y, v.z); }
     }
 
     public struct Color
