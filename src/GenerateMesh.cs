@@ -2,8 +2,6 @@ using UnityEngine;
 
 using System.Collections.Generic;
 
-using Stopwatch = System.Diagnostics.Stopwatch;
-
 public class GenerateMesh : MonoBehaviour
 {
     /// <summary>
@@ -64,13 +62,13 @@ public class GenerateMesh : MonoBehaviour
             // to 1.
             diffuseUV.Add(new Vector2(offset_x, offset_y + y) / dim);
 
-            float zoffset = hex_off[y % 2];
+            float xoffset = hex_off[y % 2];
             for (int x = 1; x < width; ++x)
             {
-                vertices.Add(new Vector3(offset_x + zoffset + x, 0, offset_y + y));
+                vertices.Add(new Vector3(offset_x + xoffset + x, 0, offset_y + y));
                 normals.Add(up);
                 tangents.Add(tan);
-                diffuseUV.Add(new Vector2(offset_x + zoffset + x, offset_y + y) / dim); 
+                diffuseUV.Add(new Vector2(offset_x + xoffset + x, offset_y + y) / dim); 
             }
 
             vertices.Add(new Vector3(offset_x + width, 0, offset_y + y));
