@@ -76,9 +76,9 @@ public class Elevation : MonoBehaviour
     public class Map
     {
         /// <summary>
-        /// Holds 1024 * 256 = 262144 = dim * dim entries, one per texel, in row-major order.
+        /// Holds dim * dim entries, one per texel, in row-major order.
         /// </summary>
-        public Color[] state = new Color[1024 * 256];
+        public Color[] state = new Color[dim * dim];
 
         public Map() { }
 
@@ -157,7 +157,7 @@ public class Elevation : MonoBehaviour
             Splat(Vector3.Normalize(Camera.main.transform.position - transform.position), new Color(1, 0, 0, 0) * Time.deltaTime, 0.2f);
         }
         // elevationFaces and cubemapFaces are paired by position and must stay in matching order.
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < (int)CubeFace.NumFaces; i++)
         {
             var face = (int)elevationFaces[i];
             var cubeFace = cubemapFaces[i];
