@@ -21,6 +21,10 @@ namespace UnityEngine
             return ReferenceEquals(a, b) || (a is null || a.destroyed) && (b is null || b.destroyed);
         }
 
+        public static bool operator !=(Object a, Object b) { return !(a == b); }
+        public override bool Equals(object other) { return other is Object o && this == o; }
+        public override int GetHashCode() { return base.GetHashCode(); }
+
         /// <summary>
         /// Marks the object destroyed, so that it equals null from then on.
         /// </summary>
@@ -28,10 +32,6 @@ namespace UnityEngine
         {
             obj.destroyed = true;
         }
-
-        public static bool operator !=(Object a, Object b) { return !(a == b); }
-        public override bool Equals(object other) { return other is Object o && this == o; }
-        public override int GetHashCode() { return base.GetHashCode(); }
     }
 
     public class GameObject : Object
